@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class MoveSample : MonoBehaviour
+{
+	/// <summary>
+	/// iTween MoveBy sample script.
+	/// </summary>
+	void Start ()
+	{
+		// Slides two units along x and back forever, starting after 0.1 seconds.
+		iTween.MoveBy( gameObject, iTween.Hash( "x", 2, "easeType", "easeInOutExpo", "loopType", "pingPong", "delay", .1 ) );
+	}
+}
