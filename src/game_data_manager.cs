@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 public class game_data_manager : MonoBehaviour {
 
-    const string SERVER_ADDR = "http://203.0.113.10/item_server/API/";
+    static readonly string SERVER_ADDR = Environment.GetEnvironmentVariable("ITEM_SERVER") ?? "http://203.0.113.10/item_server/API/";
     const int app_key = 0;
 
     bool isInit = false;
