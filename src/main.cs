@@ -29,6 +29,7 @@ public class main : MonoBehaviour {
         Time.timeScale = 1.0f;
         clear_audio = (AudioSource)Instantiate(clear_audio);
         swap_audio = (AudioSource)Instantiate(swap_audio);
+        back_to_main_btn.OnClick += BackToMain;
 
         ADBrixManager.Instance.Retention("GameStart");
         if (Application.platform == RuntimePlatform.Android &&  ! Application.isEditor) {
