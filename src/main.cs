@@ -162,7 +162,7 @@ public class main : MonoBehaviour {
                     for (int j = y-1; j <= y + 1; j++) {
                         block_logic b_ = GetBlock(i, j);
                         if (b_ != null) {
-                            if (b.GetBlockType() != block_logic.Block_type.Burning) {
+                            if (b_.GetBlockType() != block_logic.Block_type.Burning) {
                                 b_.SetBurningDestroy();
                             }
                             willDestoryBlocksEx.Add(b_);
