@@ -62,7 +62,7 @@ public class Jobs
     [Fact]
     public void J07_android_asks_directtap_for_its_starter_finish_screen_and_banner()
     {
-        Environment.SetEnvironmentVariable("PLATFORM", "Android");
+        Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
         try
         {
             Game.Play();
@@ -70,7 +70,7 @@ public class Jobs
             Game.One<Score>().remain_time = 0;
             Game.Do("wait 0.1");
         }
-        finally { Environment.SetEnvironmentVariable("PLATFORM", null); }
+        finally { Environment.SetEnvironmentVariable("UNITY_PLATFORM", null); }
         var asked = Game.Output.Split('\n').Where(l => l.StartsWith("[DirectTap]")).Select(l => l.Trim());
         Assert.Equal(new[] { "[DirectTap] Starter.Start(YOUR_DIRECTTAP_APP_ID)", "[DirectTap] Icon.Dismiss()",
             "[DirectTap] FinishScreen.Show()", "[DirectTap] Icon.Dismiss()", "[DirectTap] Banner.Show(BannerPositionBottom)" }, asked);

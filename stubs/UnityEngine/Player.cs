@@ -165,9 +165,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        // The PLATFORM setting (e.g. Android) picks the platform; a desktop player otherwise.
+        // The UNITY_PLATFORM setting (e.g. Android) picks the platform; a desktop player otherwise.
         public static RuntimePlatform platform =>
-            Enum.TryParse(Environment.GetEnvironmentVariable("PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
+            Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         public static void LoadLevel(string name) => Player.next_scene = name;
