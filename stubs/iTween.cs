@@ -3,10 +3,10 @@
 // ends exactly on its target, and sends "oncomplete" to the object when it ends. A new tween of
 // the same kind on an object replaces the one running there.
 using System;
-using Random = UnityEngine.Random;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 public class iTween : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's object model (UnityEngine.Object, GameObject, Component,
 // Behaviour, MonoBehaviour, Transform, Renderer): objects, components, messages, copies and
 // destruction, run by the frame loop in Player.cs.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
