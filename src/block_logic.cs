@@ -78,7 +78,7 @@ public class block_logic : MonoBehaviour
 
             iTween.MoveTo( test.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
 
-            Object.Destroy( test, 1.0f );
+            Object.Destroy( test.gameObject, 1.0f );
 		}
 		else
 		{
@@ -87,7 +87,7 @@ public class block_logic : MonoBehaviour
 			
 			iTween.MoveTo( test.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
 			
-			Object.Destroy( test, 1.0f );
+			Object.Destroy( test.gameObject, 1.0f );
 		}
 	}
 

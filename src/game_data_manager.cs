@@ -194,9 +194,10 @@ public class game_data_manager : MonoBehaviour {
             JSONNode gameNode = JSONNode.LoadFromCompressedBase64(game_data);
             Score = gameNode["highscore"].AsInt;
             SetExp(gameNode["exp"].AsInt);
-            TimeBonusLevel = gameNode["time_bonus"].AsInt;
-            ComboBonusLevel = gameNode["combo_bonus"].AsInt;
-            CoinBonusLevel = gameNode["coin_bonus"].AsInt;
+            // A sync's answer holds the levels it sent: one bought while it was out stays.
+            TimeBonusLevel = Math.Max(TimeBonusLevel, gameNode["time_bonus"].AsInt);
+            ComboBonusLevel = Math.Max(ComboBonusLevel, gameNode["combo_bonus"].AsInt);
+            CoinBonusLevel = Math.Max(CoinBonusLevel, gameNode["coin_bonus"].AsInt);
         } catch (Exception e) {
             Debug.Log("game Data parse exception :" + e.ToString());
             Score = 0;
@@ -213,6 +214,11 @@ public class game_data_manager : MonoBehaviour {
         Debug.Log("Init-gameData : " + url);
 		WWW www = new WWW (url);
         yield return www;
+        while (www.error != null) {
+            yield return new WaitForSeconds(1f);
+            www = new WWW (url);
+            yield return www;
+        }
         Debug.Log("Load : " + www.text);
         ParseData(www.text);
 		RefreshUser ();
@@ -252,6 +258,9 @@ public class game_data_manager : MonoBehaviour {
     }
 
     public IEnumerator ModifyCoin(int currency) {
+        while (IsModifyCoinProcess == true) {
+            yield return null;
+        }
         if (IsModifyCoinProcess == false) {
 			WWW www = null;
             string url = string.Empty;
@@ -271,8 +280,10 @@ public class game_data_manager : MonoBehaviour {
 			Handheld.StopActivityIndicator();
 			Debug.Log("Save : " + www.text);
             IsModifyCoinProcess = false;
-            JSONNode data = JSON.Parse(www.text);
-            Coin = data["Data"]["current_currency"].AsInt;
+            if (www.error == null) {
+                JSONNode data = JSON.Parse(www.text);
+                Coin = data["Data"]["current_currency"].AsInt;
+            }
             StartCoroutine(SyncGameInfo());
 		}
     }

@@ -39,7 +39,7 @@ public class main_menu : MonoBehaviour {
     // Update is called once per frame
     void Update()
     {
-        if (isStart == false) {
+        if (isStart == false && game_data_manager.instance.IsInit() == true) {
             ADBrixManager.Instance.Retention("Init", string.Format("level_{0}", (int)game_data_manager.instance.CurrentLevel()));
             ADBrixManager.Instance.SetUserId(game_data_manager.instance.user_id);
             ADBrixManager.Instance.FirstTimeExperience("GameStart");

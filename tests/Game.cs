@@ -15,14 +15,16 @@ using Object = UnityEngine.Object;
 static class Game
 {
     static StringWriter output;
+    static int port;
+    static HttpListener server;
 
     static Game()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        ItemServer.Start(port);
+        server = ItemServer.Start(port);
         Environment.SetEnvironmentVariable("ITEM_SERVER", $"http://127.0.0.1:{port}/item_server/API/");
         Scenes.Register();
     }
@@ -44,6 +46,14 @@ static class Game
         device = Start(scene, device);
         Player.Wait(0.5f);
         return device;
+    }
+
+    // Runs the steps with the item server stopped, then starts it again on the same port.
+    public static void Offline(Action steps)
+    {
+        server.Stop();
+        try { steps(); }
+        finally { server = ItemServer.Start(port); }
     }
 
     public static void Do(params string[] commands)

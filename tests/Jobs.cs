@@ -17,7 +17,8 @@ public class Jobs
         Assert.Contains("GetUserInfo?app_key=0&usn=" + device, Game.Output);
         Assert.Equal(("Coin : 0", "Level : 0 (0.00%)", "0"), (menu.coin.text, menu.level.text, menu.high_score.text));
         Assert.EndsWith("(100.00%)", menu.ranking.text);
-        Game.Data.AddCoin(1234);
+        Game.Data.AddCoin(1000);
+        Game.Data.AddCoin(234);
         Game.Data.SaveScore(5000);
         Game.Do("wait 0.1");
         Assert.Equal(("5,000", "Coin : 1,234"), (menu.high_score.text, menu.coin.text));
@@ -36,6 +37,15 @@ public class Jobs
         Assert.Equal("menu_scene", Player.scene);
         Game.Do("click " + button);
         Assert.Equal(scene, Player.scene);
+    }
+
+    [Fact]
+    public void J02_the_game_starts_once_the_server_answers_after_a_failed_first_request()
+    {
+        Game.Offline(() => Game.Play("game_scene"));
+        Assert.Empty(Object.FindObjectsOfType<block_logic>());
+        Game.Do("wait 1");
+        Assert.NotEmpty(Object.FindObjectsOfType<block_logic>());
     }
 
     [Fact]
@@ -132,6 +142,7 @@ public class Jobs
         Assert.Equal(3, flying.Count);
         Game.Do("wait 1");
         Assert.All(flying, c => Assert.Equal(new Vector3(-30, 40, -1), c.position));
+        Assert.All(flying, c => Assert.True(c.gameObject == null));
     }
 
     [Fact]
@@ -171,6 +182,20 @@ public class Jobs
         Assert.Equal((total, true), (Game.Data.Score, panel.txt_highscore.renderer.enabled));
         Assert.Equal(coin + coin / 100, Game.Data.Coin);
         Assert.NotEqual("", panel.txt_hint.text);
+    }
+
+    [Fact]
+    public void J12_the_result_is_saved_when_the_coin_deposit_fails()
+    {
+        var device = Game.Play("game_scene");
+        Game.Board("01004");
+        Game.Do("drag 0 0 7 0");
+        var score = Game.One<Score>();
+        Game.Offline(() => { while (!score.IsGameEnd()) Player.Frame(); });
+        Game.Do("wait 0.1");
+        int saved = Game.Data.Score;
+        Game.Play(device: device);
+        Assert.Equal((true, saved), (saved > 0, Game.Data.Score));
     }
 
     [Theory]
@@ -233,6 +258,16 @@ public class Jobs
         Assert.True(shop.txt_not_enough_coin.color.a < 0);
         Game.Play(device: device);
         Assert.Equal((1, 5), (Game.Data.ComboBonusLevel, Game.Data.Coin));
+    }
+
+    [Fact]
+    public void J16_a_bonus_bought_while_the_last_buys_sync_is_out_is_kept()
+    {
+        var device = Game.Play("shop_ui");
+        Game.Data.AddCoin(30);
+        Game.Do("wait 0.1", "click btn_combobonus", "click btn_combobonus", "wait 0.1");
+        Game.Play(device: device);
+        Assert.Equal((2, 5), (Game.Data.ComboBonusLevel, Game.Data.Coin));
     }
 
     [Theory]

@@ -11,23 +11,34 @@ using System.Text;
 
 namespace UnityEngine
 {
-    // The request runs when the WWW is made, so its answer is in by the next frame.
+    // The request runs when the WWW is made, so its answer is in by the next frame. A request that
+    // fails, or is answered with an error status, sets error.
     public class WWW
     {
         static readonly HttpClient client = new HttpClient();
         public string text = "";
+        public string error;
 
-        public WWW(string url) => text = Send(new HttpRequestMessage(HttpMethod.Get, url));
+        public WWW(string url) => Send(new HttpRequestMessage(HttpMethod.Get, url));
 
         public WWW(string url, byte[] postData, Hashtable headers)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(postData) };
             foreach (DictionaryEntry header in headers)
                 request.Content.Headers.TryAddWithoutValidation((string)header.Key, (string)header.Value);
-            text = Send(request);
+            Send(request);
         }
 
-        static string Send(HttpRequestMessage request) => client.Send(request).Content.ReadAsStringAsync().Result;
+        void Send(HttpRequestMessage request)
+        {
+            try
+            {
+                var response = client.Send(request);
+                text = response.Content.ReadAsStringAsync().Result;
+                if (!response.IsSuccessStatusCode) error = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+            }
+            catch (HttpRequestException e) { error = e.Message; }
+        }
     }
 
     public class WWWForm

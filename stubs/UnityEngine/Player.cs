@@ -1,4 +1,5 @@
-// Stand-in for the Unity player's frame loop and its statics (Time, Input, Application, Debug).
+// Stand-in for the Unity player's frame loop and its statics (Time, Input, Application, Debug,
+// WaitForSeconds).
 // Player is this stand-in's own class for the host: it holds the scenes, runs a frame at a fixed
 // step of 1/30 s (Start, Update, coroutines, timed destroys, OnGUI, then a pending level load) and
 // takes the host's input for one frame at a time.
@@ -29,6 +30,7 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public IEnumerator routine;
             public int frame = Player.frame;
+            public float wake;
         }
 
         // Destroys the scene's objects but those kept by DontDestroyOnLoad, then builds the named scene.
@@ -71,7 +73,7 @@ namespace UnityEngine
             }
             foreach (var script in scripts.Where(s => !s.destroyed)) Call(script, "Update");
             foreach (var running in coroutines.ToList())
-                if (running.owner.destroyed || (running.frame < frame && !Step(running))) coroutines.Remove(running);
+                if (running.owner.destroyed || (running.frame < frame && running.wake <= Time.time && !Step(running))) coroutines.Remove(running);
             foreach (var due in timed_destroys.Where(d => d.time <= Time.time).ToList())
             {
                 timed_destroys.Remove(due);
@@ -126,7 +128,12 @@ namespace UnityEngine
 
         internal static bool Step(Coroutine running)
         {
-            try { return running.routine.MoveNext(); }
+            try
+            {
+                if (!running.routine.MoveNext()) return false;
+                if (running.routine.Current is WaitForSeconds wait) running.wake = Time.time + wait.seconds;
+                return true;
+            }
             catch (Exception e) { Debug.Log(e); return false; }
         }
 
@@ -140,6 +147,12 @@ namespace UnityEngine
             try { method?.Invoke(script, args); }
             catch (TargetInvocationException e) { Debug.Log(e.InnerException); }
         }
+    }
+
+    public class WaitForSeconds
+    {
+        internal float seconds;
+        public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
     public static class Time
