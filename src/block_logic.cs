@@ -40,23 +40,23 @@ public class block_logic : MonoBehaviour
 		int chance = 3 + game_data_manager.instance.CoinBonusLevel;
         if( Random.Range( 0, 100 ) < chance )
         {
-            int is_special_coin = Random.Range( 0, 100 );
+            int special_roll = Random.Range( 0, 100 );
 
             // One in ten coin blocks holds a special coin, worth 50 instead of 5.
-            if( is_special_coin < 10 )
+            if( special_roll < 10 )
             {
                 super_coin_sprite.renderer.enabled = true;
 				coin_sprite.renderer.enabled = false;
 				
 				is_coin = true;
-                this.is_special_coin = true;
+                is_special_coin = true;
             }
             else
             {
                 coin_sprite.renderer.enabled = true;
 				super_coin_sprite.renderer.enabled = false;
                 is_coin = true;
-                this.is_special_coin = false;
+                is_special_coin = false;
             }
         }
         else
@@ -73,21 +73,21 @@ public class block_logic : MonoBehaviour
         if( IsSpecialCoin() )
 		{
 			// The clone flies to dest over one second while the block's own coin sprite stays put.
-			tk2dSprite test  = (tk2dSprite)Object.Instantiate( super_coin_sprite, super_coin_sprite.transform.position, Quaternion.identity );
+			tk2dSprite flying_coin  = (tk2dSprite)Object.Instantiate( super_coin_sprite, super_coin_sprite.transform.position, Quaternion.identity );
 
 
-            iTween.MoveTo( test.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
+            iTween.MoveTo( flying_coin.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
 
-            Object.Destroy( test.gameObject, 1.0f );
+            Object.Destroy( flying_coin.gameObject, 1.0f );
 		}
 		else
 		{
-			tk2dSprite test  = (tk2dSprite)Object.Instantiate( coin_sprite, coin_sprite.transform.position, Quaternion.identity );
+			tk2dSprite flying_coin  = (tk2dSprite)Object.Instantiate( coin_sprite, coin_sprite.transform.position, Quaternion.identity );
 			
 			
-			iTween.MoveTo( test.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
+			iTween.MoveTo( flying_coin.gameObject, iTween.Hash( "x", dest.x, "y", dest.y, "easetype", "easeInOutCirc", "time", 1f ) );
 			
-			Object.Destroy( test.gameObject, 1.0f );
+			Object.Destroy( flying_coin.gameObject, 1.0f );
 		}
 	}
 
