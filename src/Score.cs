@@ -65,14 +65,13 @@ public class Score : MonoBehaviour
 
 		if( remain_time > 0 )
 		{
-			var seconds = remain_time;
-			txt_time.text = string.Format("Time:{0:0.000}", seconds);
+			txt_time.text = string.Format("Time:{0:0.000}", remain_time);
 			txt_time.Commit();
 			remain_time -= Time.deltaTime;
 		}
 		else if( !is_time_up )
 		{
-			txt_time.text = string.Format("Time Up" );
+			txt_time.text = "Time Up";
 			txt_time.Commit();
 			time_up.ShowTimeUp( score, coin );
 

@@ -70,8 +70,7 @@ public class main : MonoBehaviour {
         DestroyBlocks();
         Color c1 = new Color(0.19f, 0.30f, 0.47f, 0.1f);
         Color c2 = new Color(0.39f, 0.13f, 0.13f, 1.0f);
-        float seq_ = score.GetSeq() * 0.03f;
-        bg.color = Color.Lerp(c1, c2, seq_);
+        bg.color = Color.Lerp(c1, c2, score.GetSeq() * 0.03f);
     }
 
     void BackToMain() {

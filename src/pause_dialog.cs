@@ -9,7 +9,7 @@ public class pause_dialog : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-        dialog.transform.position = new Vector3(41.93961f + 0, 31.2623f, -5);
+        dialog.transform.position = new Vector3(41.93961f, 31.2623f, -5);
         pause_btn.OnClick += Pause;
         continue_btn.OnClick += Continue;
 	}
@@ -27,11 +27,11 @@ public class pause_dialog : MonoBehaviour {
 
     void Pause() {
         Time.timeScale = 0;
-        dialog.transform.position = new Vector3(-22.62795f - 0, 31.2623f, -5);
+        dialog.transform.position = new Vector3(-22.62795f, 31.2623f, -5);
 
     }
     void Continue() {
-        dialog.transform.position = new Vector3(41.93961f + 0, 31.2623f, -5);
+        dialog.transform.position = new Vector3(41.93961f, 31.2623f, -5);
         Time.timeScale = 1f;
     }
 
