@@ -1,4 +1,4 @@
-// One test a job, numbered as in the list of the game's jobs.
+// The game's jobs: menu, game, shop, saved progress and the iTween samples, in that order.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 public class Jobs
 {
     [Fact]
-    public void J01_menu_shows_the_data_from_the_server_and_keeps_it_current()
+    public void Menu_shows_the_data_from_the_server_and_keeps_it_current()
     {
         var device = Game.Play();
         var menu = Game.One<main_menu>();
@@ -30,7 +30,7 @@ public class Jobs
     [Theory]
     [InlineData("start_button", "game_scene")]
     [InlineData("shop", "shop_ui")]
-    public void J02_J03_menu_start_and_shop_load_their_scene_once_the_data_has_loaded(string button, string scene)
+    public void Menu_start_and_shop_load_their_scene_once_the_data_has_loaded(string button, string scene)
     {
         Game.Start();
         Game.Do("click " + button);
@@ -40,7 +40,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J02_the_game_starts_once_the_server_answers_after_a_failed_first_request()
+    public void The_game_starts_once_the_server_answers_after_a_failed_first_request()
     {
         Game.Offline(() => Game.Play("game_scene"));
         Assert.Empty(Object.FindObjectsOfType<block_logic>());
@@ -49,7 +49,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J04_menu_friend_opens_the_facebook_page()
+    public void Menu_friend_opens_the_facebook_page()
     {
         Game.Play();
         Game.Do("click friend_button");
@@ -59,7 +59,7 @@ public class Jobs
     [Theory]
     [InlineData("coupon", "[ADBrix] ShowCouponDialog()")]
     [InlineData("refresh", "Sync-gameData")]
-    public void J05_J06_menu_coupon_and_refresh_sync_the_data(string button, string said)
+    public void Menu_coupon_and_refresh_sync_the_data(string button, string said)
     {
         var device = Game.Play();
         Game.Data.SaveScore(4321);
@@ -70,7 +70,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J07_android_asks_directtap_for_its_starter_finish_screen_and_banner()
+    public void Android_asks_directtap_for_its_starter_finish_screen_and_banner()
     {
         Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
         try
@@ -87,7 +87,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J08_a_tap_selects_a_block_and_a_drag_that_makes_a_line_clears_it()
+    public void A_tap_selects_a_block_and_a_drag_that_makes_a_line_clears_it()
     {
         Game.Play("game_scene");
         Game.Board("01004");
@@ -106,7 +106,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J09_an_l_leaves_a_random_block_that_cycles_and_clears_its_colour_when_tapped()
+    public void An_l_leaves_a_random_block_that_cycles_and_clears_its_colour_when_tapped()
     {
         Game.Play("game_scene");
         Game.Board("0020", "..0", "..0");
@@ -127,7 +127,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J10_a_cleared_coin_block_adds_5_or_50_coins_and_flies_to_the_counter()
+    public void A_cleared_coin_block_adds_5_or_50_coins_and_flies_to_the_counter()
     {
         Game.Play();
         Game.Data.CoinBonusLevel = 97;
@@ -146,7 +146,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J11_clears_inside_the_window_chain_the_combo_and_colour_the_background()
+    public void Clears_inside_the_window_chain_the_combo_and_colour_the_background()
     {
         Game.Play("game_scene");
         Game.Board("01004", "", "", "", "", "", "23403233");
@@ -161,7 +161,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J12_time_runs_60_s_plus_the_bonus_then_the_result_panel_shows_and_saves()
+    public void Time_runs_60_s_plus_the_bonus_then_the_result_panel_shows_and_saves()
     {
         Game.Play();
         Game.Data.TimeBonusLevel = 3;
@@ -185,7 +185,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J12_the_result_is_saved_when_the_coin_deposit_fails()
+    public void The_result_is_saved_when_the_coin_deposit_fails()
     {
         var device = Game.Play("game_scene");
         Game.Board("01004");
@@ -202,7 +202,7 @@ public class Jobs
     [InlineData("btn_retry", "game_scene", "Retention(GoGame, game_end)")]
     [InlineData("btn_main", "menu_scene", "Retention(GoMain, game_end)")]
     [InlineData("btn_shop", "shop_ui", "Retention(GoShop, game_end)")]
-    public void J13_result_panel_buttons_lead_on(string button, string scene, string said)
+    public void Result_panel_buttons_lead_on(string button, string scene, string said)
     {
         Game.Play("game_scene");
         Game.One<Score>().remain_time = 0;
@@ -212,7 +212,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J14_pause_stops_time_until_continue_and_the_background_pauses_a_running_game()
+    public void Pause_stops_time_until_continue_and_the_background_pauses_a_running_game()
     {
         Game.Play("game_scene");
         var score = Game.One<Score>();
@@ -233,7 +233,7 @@ public class Jobs
     [Theory]
     [InlineData("key Escape")]
     [InlineData("click back_to_main_btn")]
-    public void J15_escape_and_back_to_main_lead_to_the_menu(string command)
+    public void Escape_and_back_to_main_lead_to_the_menu(string command)
     {
         Game.Play("game_scene");
         Game.Do(command);
@@ -241,7 +241,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J16_shop_buys_a_bonus_on_the_server_and_refuses_with_too_few_coins()
+    public void Shop_buys_a_bonus_on_the_server_and_refuses_with_too_few_coins()
     {
         var device = Game.Play("shop_ui");
         Game.Data.AddCoin(10);
@@ -261,7 +261,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J16_a_bonus_bought_while_the_last_buys_sync_is_out_is_kept()
+    public void A_bonus_bought_while_the_last_buys_sync_is_out_is_kept()
     {
         var device = Game.Play("shop_ui");
         Game.Data.AddCoin(30);
@@ -275,7 +275,7 @@ public class Jobs
     [InlineData("click btn_menu", "menu_scene", "Retention(GoMain, shop)")]
     [InlineData("key Escape", "menu_scene", "")]
     [InlineData("click btn_coupon", "shop_ui", "ShowCouponDialog()")]
-    public void J17_shop_buttons(string command, string scene, string said)
+    public void Shop_buttons(string command, string scene, string said)
     {
         Game.Play("shop_ui");
         Game.Do(command);
@@ -286,7 +286,7 @@ public class Jobs
     [Theory]
     [InlineData("ko-KR", "[ADBrix] ShowOfferall()")]
     [InlineData("en-US", "[Tapjoy] ShowOffers()")]
-    public void J17_free_coin_shows_the_offerwall_of_the_systems_language_and_syncs(string culture, string said)
+    public void Free_coin_shows_the_offerwall_of_the_systems_language_and_syncs(string culture, string said)
     {
         var device = Game.Play("shop_ui");
         Game.Data.SaveScore(99);
@@ -300,7 +300,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J18_saved_progress_comes_back_on_the_next_start_of_the_device()
+    public void Saved_progress_comes_back_on_the_next_start_of_the_device()
     {
         var device = Game.Play();
         Game.Data.SaveScore(777);
@@ -314,7 +314,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J19_itween_samples_move_and_swing_and_the_info_button_opens_the_page()
+    public void Itween_samples_move_and_swing_and_the_info_button_opens_the_page()
     {
         Game.Start("itween_sample");
         var moved = Game.One<MoveSample>().transform;
