@@ -14,12 +14,6 @@ public class tk2dSprite : MonoBehaviour
     {
         if (renderer == null) gameObject.AddComponent<Renderer>();
     }
-
-    // The sprite's mesh goes with it: nothing is drawn.
-    void OnDestroy()
-    {
-        renderer.enabled = false;
-    }
 }
 
 public class tk2dTextMesh : MonoBehaviour

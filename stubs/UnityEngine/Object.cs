@@ -34,7 +34,6 @@ namespace UnityEngine
             if (obj is Component c)
             {
                 c.gameObject.components.Remove(c);
-                if (c is MonoBehaviour script) Player.Call(script, "OnDestroy");
                 return;
             }
             var go = (GameObject)obj;
@@ -126,7 +125,6 @@ namespace UnityEngine
         public GameObject gameObject;
         public Transform transform => gameObject.transform;
         public Renderer renderer => gameObject.GetComponent<Renderer>();
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
         public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
     }
 
